@@ -259,3 +259,27 @@ public sealed class PolicyDto
     [JsonPropertyName("active_features")]
     public List<string> ActiveFeatures { get; set; } = new();
 }
+
+public sealed class AgentEventDto
+{
+    [JsonPropertyName("type")]
+    public string Type { get; set; } = "";
+
+    [JsonPropertyName("message")]
+    public string Message { get; set; } = "";
+
+    [JsonPropertyName("occurred_at")]
+    public string OccurredAt { get; set; } = "";
+}
+
+public sealed class WebHistoryEntryDto
+{
+    [JsonPropertyName("url")]
+    public string Url { get; set; } = "";
+
+    [JsonPropertyName("title")]
+    public string Title { get; set; } = "";
+
+    [JsonPropertyName("visited_at")]
+    public string VisitedAt { get; set; } = "";
+}

@@ -1,0 +1,8 @@
+namespace TorviZo.Agent.Enforcement;
+
+public enum EnforcementAction
+{
+    Allow,
+    Audit,
+    Block
+}

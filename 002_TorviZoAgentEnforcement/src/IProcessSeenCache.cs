@@ -1,0 +1,6 @@
+namespace TorviZo.Agent.Enforcement;
+
+public interface IProcessSeenCache
+{
+    ProcessSeenState Register(ProcessEvidence evidence);
+}
