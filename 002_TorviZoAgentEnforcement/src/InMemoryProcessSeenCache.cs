@@ -33,22 +33,25 @@ public sealed class InMemoryProcessSeenCache : IProcessSeenCache
             },
             (_, existing) =>
             {
-                // A gap longer than 30 seconds since the last sighting restarts the count at 1
-                // instead of adding to it. Example: hits at 0s and 20s give 2; a third at 55s
-                // gives 1.
-                if (now - existing.LastSeenAtUtc > _resetWindow)
+                lock (existing)
                 {
-                    existing.FirstSeenAtUtc = now;
+                    // A gap longer than 30 seconds since the last sighting restarts the count at 1
+                    // instead of adding to it. Example: hits at 0s and 20s give 2; a third at 55s
+                    // gives 1.
+                    if (now - existing.LastSeenAtUtc > _resetWindow)
+                    {
+                        existing.FirstSeenAtUtc = now;
+                        existing.LastSeenAtUtc = now;
+                        existing.HitCount = 1;
+                        return existing;
+                    }
+
+                    // The state object is mutated in place and shared, so callers holding it see later
+                    // updates; the lock keeps concurrent sightings of one identity from losing counts.
                     existing.LastSeenAtUtc = now;
-                    existing.HitCount = 1;
+                    existing.HitCount++;
                     return existing;
                 }
-
-                // The state object is mutated in place and shared, so callers holding it see later
-                // updates.
-                existing.LastSeenAtUtc = now;
-                existing.HitCount++;
-                return existing;
             });
     }
 }
